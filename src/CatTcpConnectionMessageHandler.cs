@@ -27,7 +27,7 @@ namespace SystemTrayApp
             }
             Console.WriteLine("van = " + van);
             doProcess();
-
+            client = null;
             if (van == "kis" || van == "KIS")
             {
                 if (client == null)

@@ -58,8 +58,8 @@ namespace SystemTrayApp
 
                         Console.WriteLine("Connected client count : " + connectedClients.ToArray().Length);
 
-                        // One terminal at a time; a connection arriving while the list is
-                        // non-empty takes the else branch.
+                        // One terminal at a time; the served socket leaves the list once its
+                        // answer is relayed, so the next answer is read as well.
                         if (connectedClients.ToArray().Length == 0)
                         {
                             clientSocket = listener.AcceptTcpClient();
@@ -103,6 +103,7 @@ namespace SystemTrayApp
                             }
 
                             clientSocket.Close();
+                            connectedClients.Remove(clientSocket);
 
                             Console.WriteLine("Current Tcp socket closed : {0}", clientSocket.Connected);
                         }
