@@ -27,8 +27,8 @@ namespace SystemTrayApp
         public IWebSocketConnection connectedSocket { get; set;}
 
         /// <summary>
-        /// The handler is attached once at construction; ClosePort detaches it, so a reopened
-        /// instance no longer forwards data.
+        /// The handler is attached once at construction and stays attached, so a reopened
+        /// instance still forwards data.
         /// </summary>
         public Hardware()
         {
@@ -149,7 +149,6 @@ namespace SystemTrayApp
             {
                 if (port != null && port.IsOpen)
                 {
-                    port.DataReceived -= Port_DataReceived;
                     port.Close();
                     isClose = port.IsOpen;
                 }

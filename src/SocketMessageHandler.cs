@@ -50,7 +50,7 @@ namespace SystemTrayApp
         {
             kitchenPrint(json, socket);
         }
-        public void SendToSerial(JObject json)
+        public void SendToSerial(JObject json, IWebSocketConnection socket)
         {
             byte[] content = null;
             content = Helper.ConvertStringCmdToBytes(json["data"]);
@@ -70,7 +70,7 @@ namespace SystemTrayApp
                 {
                     hd = Hardware.Deserialize(new String[] { ds.Tables[0].Rows[0]["hd_name"].ToString(), ds.Tables[0].Rows[0]["hd_comport"].ToString(), ds.Tables[0].Rows[0]["hd_baud"].ToString() });
                 }
-
+                hd.connectedSocket = socket;
                 hd.OpenPort();
                 hd.sendData(content);
                 if (persistent == false)

@@ -198,7 +198,7 @@ namespace SystemTrayApp
                     this.message_handler.KioskKitchenPrint(json, socket);
                     break;
                 case "sendToSerial":
-                    this.message_handler.SendToSerial(json);
+                    this.message_handler.SendToSerial(json, socket);
                     break;
                 case "available_portlist":
                     this.message_handler.available_portlist(socket);

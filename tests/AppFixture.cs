@@ -81,6 +81,9 @@ public class Page : IDisposable
 
     public void Send(string json) => Socket.Send(json);
 
+    public static string Request(string type, string van, byte[] data) =>
+        "{\"requesttype\":\"" + type + "\",\"van\":\"" + van + "\",\"data\":[" + string.Join(",", data) + "]}";
+
     public string Next(int ms = 5000)
     {
         Assert.True(Received.TryTake(out string message, ms), "nothing came back");

@@ -13,23 +13,20 @@ using Xunit;
 public class LanTerminalTests
 {
     private static readonly Encoding euckr = Encoding.GetEncoding(51949);
-    private static readonly string[] requests = { "cardApproval", "CardApproval", "cardapproval", "cashApproval", "selfCashApproval",
+    public static readonly string[] requests = { "cardApproval", "CardApproval", "cardapproval", "cashApproval", "selfCashApproval",
         "cardCancel", "cashCancel", "selfCashCancel", "initialize", "testprint", "print" };
     private readonly AppFixture app;
 
     public LanTerminalTests(AppFixture app) { this.app = app; }
 
-    private static string Request(string type, string van, byte[] data) =>
-        "{\"requesttype\":\"" + type + "\",\"van\":\"" + van + "\",\"data\":[" + string.Join(",", data) + "]}";
-
     /// <summary>A frame with trailing zeros, as the page sends it; testprint carries Korean text.</summary>
-    private static byte[] Frame(string type) =>
+    public static byte[] Frame(string type) =>
         Encoding.UTF8.GetBytes("\u0002" + (type == "testprint" ? "영수증 " : "") + type + "\u0003").Concat(new byte[8]).ToArray();
 
-    private static byte[] Expected(string type, bool toEucKr) =>
+    public static byte[] Expected(string type, bool toEucKr) =>
         Terminal.Trimmed(toEucKr ? euckr.GetBytes(Encoding.UTF8.GetString(Frame(type))) : Frame(type));
 
-    private static string Relayed(JObject message)
+    public static string Relayed(JObject message)
     {
         Assert.Equal("CAT", (string)message["devicetype"]);
         return ((string)message["response"]["data"]).TrimEnd('\0');
@@ -44,7 +41,7 @@ public class LanTerminalTests
         {
             foreach (string type in requests)
             {
-                page.Send(Request(type, "kis", Frame(type)));
+                page.Send(Page.Request(type, "kis", Frame(type)));
                 terminal.Accept();
                 byte[] expected = Expected(type, type == "testprint" || type == "print");
                 Assert.Equal(expected, terminal.Read(expected.Length));
@@ -56,7 +53,7 @@ public class LanTerminalTests
                 Thread.Sleep(100);
             }
 
-            page.Send(Request("cashApproval", "kis", Frame("cashApproval")));
+            page.Send(Page.Request("cashApproval", "kis", Frame("cashApproval")));
             terminal.Accept().Read(Expected("cashApproval", false).Length);
             terminal.Write(0x06, 0x06, 0x06, 0x06, 0x06);
             Thread.Sleep(200);
@@ -76,7 +73,7 @@ public class LanTerminalTests
         {
             foreach (string type in requests)
             {
-                page.Send(Request(type, "smartro", Frame(type)));
+                page.Send(Page.Request(type, "smartro", Frame(type)));
                 byte[] expected = Expected(type, false);
                 Assert.Equal(expected, terminal.Accept().Read(expected.Length));
                 if (type == "cardApproval")
@@ -119,7 +116,7 @@ public class LanTerminalTests
         {
             foreach (string type in requests)
             {
-                page.Send(Request(type, "kicc", Frame(type)));
+                page.Send(Page.Request(type, "kicc", Frame(type)));
                 Assert.Equal(Expected(type, type == "testprint" || type == "print"), terminal.Accept().ReadToEnd());
             }
         }
