@@ -51,8 +51,8 @@ namespace SystemTrayApp
             cat_serial.Click += new System.EventHandler(radioCatSerial_Clicked);
 
             
-            // This handler is attached before SetupProperty. Setting SelectedIndex there raises
-            // it, which writes and saves CATNAME while the dialog is still being built.
+            // This handler is attached before SetupProperty. Selecting the saved device there raises
+            // it, which saves the same CATNAME again and sets the VAN from that device.
             device_combox.SelectedIndexChanged += new System.EventHandler(DeviceComboBox_SelectedIndexChanged);
 
             savebtn.Click += new System.EventHandler(saveBtn_Clicked);
@@ -90,12 +90,11 @@ namespace SystemTrayApp
             if (van == "KICC")
             {
                 selectedVan = VAN.KICC;
-                device_combox.SelectedIndex = 1;
             }
             else if (van == "KIS") {
                 selectedVan = VAN.KIS;
-                device_combox.SelectedIndex = 0;
             }
+            device_combox.SelectedItem = Properties.Settings.Default.CATNAME;
         }
      
         private void InitSerialComboBoxList()
@@ -182,7 +181,7 @@ namespace SystemTrayApp
         private void saveBtn_Clicked(object sender, EventArgs args)
         {
             // These values are assigned to Settings before the port check below. If that check
-            // returns early, they stay changed in memory but are not saved.
+            // refuses the port, Reload puts the saved values back in force.
             Properties.Settings.Default.VAN = selectedVan.ToString();
 
             Properties.Settings.Default.catInterface = selectedInterface.ToString();
@@ -209,6 +208,7 @@ namespace SystemTrayApp
                 if (temp.Equals(Properties.Settings.Default.CID_COM))
                 {
                     MessageBox.Show("이 포트는 현재 다른 장치와 연결되어있습니다. \r\n 다른 포트를 선택해주세요.");
+                    Properties.Settings.Default.Reload();
                     serialportlist.SelectedItem = "";
                     return;
                 }

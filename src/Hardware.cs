@@ -122,12 +122,12 @@ namespace SystemTrayApp
         }
 
         /// <summary>
-        /// Builds a new, never-opened SerialPort for the name, so IsOpen is false here and this
-        /// returns false without touching ports held in HdList.
+        /// Closes the port held in HdList for that name; returns false when it is not open, else
+        /// the port's IsOpen after Close.
         /// </summary>
         public static bool ClosePort(string com)
         {
-            SerialPort tempPort = new SerialPort(com);
+            SerialPort tempPort = HdList.ContainsKey(com) ? HdList[com].port : new SerialPort(com);
             if (tempPort.IsOpen)
             {
                 tempPort.Close();
