@@ -45,6 +45,14 @@ public class AppFixture
         SystemTrayApp.Properties.Settings.Default.CAT_Baud = baud;
     }
 
+    public static DatabaseHandler EmptyHardwareTable()
+    {
+        DatabaseHandler db = new DatabaseHandler();
+        foreach (System.Data.DataRow row in db.SelectHardware().Tables[0].Rows)
+            db.RemoveHardware(row["hd_comport"].ToString());
+        return db;
+    }
+
     public static bool Until(Func<bool> condition, int ms = 5000)
     {
         for (int waited = 0; waited < ms; waited += 50)

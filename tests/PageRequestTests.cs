@@ -43,9 +43,7 @@ public class PageRequestTests
     [Fact]
     public void AvailablePortListNamesEveryRegisteredDevice()
     {
-        DatabaseHandler db = new DatabaseHandler();
-        foreach (DataRow row in db.SelectHardware().Tables[0].Rows)
-            db.RemoveHardware(row["hd_comport"].ToString());
+        DatabaseHandler db = AppFixture.EmptyHardwareTable();
         using (Page page = new Page())
         {
             page.Send("{\"requesttype\":\"available_portlist\"}");

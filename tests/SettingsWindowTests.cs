@@ -146,9 +146,7 @@ public class SettingsWindowTests
     [Fact]
     public void HardwareSettingsListSaveAndRemoveDevices()
     {
-        DatabaseHandler db = new DatabaseHandler();
-        foreach (DataRow row in db.SelectHardware().Tables[0].Rows)
-            db.RemoveHardware(row["hd_comport"].ToString());
+        DatabaseHandler db = AppFixture.EmptyHardwareTable();
         using (SerialDevice printer = new SerialDevice())
         {
             db.AddHardware(0, "EPSON Printer", printer.Port, 9600);
