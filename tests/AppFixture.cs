@@ -34,6 +34,10 @@ public class AppFixture
 
     public T OnUi<T>(Func<T> f) => (T)Form.Invoke(f);
 
+    /// <summary>Clicks one of the main window's buttons, as the user would.</summary>
+    public void Click(string button) =>
+        OnUi(() => { Form.Show(); ((Button)Form.Controls.Find(button, true)[0]).PerformClick(); return 0; });
+
     public string Text(string control) => OnUi(() => Form.Controls.Find(control, true)[0].Text);
 
     public static void Settings(string van, string catInterface, string ip = "", string com = "", int baud = 0)

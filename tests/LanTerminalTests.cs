@@ -144,30 +144,27 @@ public class LanTerminalTests
         }
     }
 
-    private void ClickConnectionTest() =>
-        app.OnUi(() => { app.Form.Show(); ((Button)app.Form.Controls.Find("btn_cattest", true)[0]).PerformClick(); return 0; });
-
     [Fact]
     public void ConnectionTestSendsEachVansTestFrame()
     {
         AppFixture.Settings("KICC", "LAN", "127.0.0.2");
         using (Terminal kicc = new Terminal("127.0.0.2", 13189))
         {
-            ClickConnectionTest();
+            app.Click("btn_cattest");
             Assert.Equal(new byte[] { 0x02, 0x00, 0x07, 0x04, 0xFD, 0x54, 0x4D, 0x03, 0x3F, 0xE8 }, kicc.Accept().ReadToEnd());
         }
 
         AppFixture.Settings("KIS", "LAN", "127.0.0.1");
         using (Terminal kis = new Terminal("127.0.0.1", 5000))
         {
-            ClickConnectionTest();
+            app.Click("btn_cattest");
             Assert.Equal(KisHelper.CatInitialize(), kis.Accept().Read(5));
         }
 
         AppFixture.Settings("SMARTRO", "LAN", "127.0.0.1");
         using (Terminal smartro = new Terminal("127.0.0.1", 5501))
         {
-            ClickConnectionTest();
+            app.Click("btn_cattest");
             byte[] frame = smartro.Accept().Read(20);
             Assert.Equal("5301\u001cA1\u001c", Encoding.ASCII.GetString(frame, 5, 8));
             smartro.Write(0x10);

@@ -61,45 +61,24 @@ public class PageRequestTests
         db.RemoveHardware("/dev/ttyUSB6");
     }
 
-    private static async Task<byte[]> Receive(TcpListener printer)
-    {
-        using (TcpClient client = await printer.AcceptTcpClientAsync())
-        {
-            byte[] buffer = new byte[4096];
-            int total = 0, n;
-            while ((n = await client.GetStream().ReadAsync(buffer, total, buffer.Length - total)) > 0)
-                total += n;
-            return buffer.Take(total).ToArray();
-        }
-    }
-
     [Fact]
     public void KitchenPrintSendsTheTextAsEucKrToThePrinter()
     {
-        TcpListener printer = new TcpListener(IPAddress.Loopback, 0);
-        printer.Start();
-        int port = ((IPEndPoint)printer.LocalEndpoint).Port;
         byte[] text = Encoding.UTF8.GetBytes("주문 2건\n");
         byte[] expected = Encoding.GetEncoding(51949).GetBytes("주문 2건\n");
-        try
+        using (Terminal printer = new Terminal("127.0.0.1", 0))
+        using (Page page = new Page())
         {
-            using (Page page = new Page())
-            {
-                page.Send("{\"requesttype\":\"kitchenPrint\",\"ip\":\"\",\"port\":" + port + ",\"data\":" + Bytes(text) + "}");
-                Task<byte[]> first = Receive(printer);
-                Assert.False(first.Wait(1500), "an empty ip must send nothing");
+            int port = printer.Port;
+            page.Send("{\"requesttype\":\"kitchenPrint\",\"ip\":\"\",\"port\":" + port + ",\"data\":" + Bytes(text) + "}");
+            Assert.False(printer.TryAccept(1500), "an empty ip must send nothing");
 
-                page.Send("{\"requesttype\":\"kitchenPrint\",\"ip\":\"127.0.0.1\",\"port\":" + port + ",\"data\":" + Bytes(text.Concat(new byte[] { 0, 0, 0 }).ToArray()) + "}");
-                Assert.True(first.Wait(5000));
-                Assert.Equal(expected, first.Result);
+            page.Send("{\"requesttype\":\"kitchenPrint\",\"ip\":\"127.0.0.1\",\"port\":" + port + ",\"data\":" + Bytes(text.Concat(new byte[] { 0, 0, 0 }).ToArray()) + "}");
+            Assert.Equal(expected, printer.Accept().ReadToEnd());
 
-                page.Send("{\"requesttype\":\"KioskKitchenPrint\",\"ip\":\"127.0.0.1\",\"port\":" + port + ",\"data\":" + Bytes(text) + "}");
-                Task<byte[]> second = Receive(printer);
-                Assert.True(second.Wait(5000));
-                Assert.Equal(expected, second.Result);
-            }
+            page.Send("{\"requesttype\":\"KioskKitchenPrint\",\"ip\":\"127.0.0.1\",\"port\":" + port + ",\"data\":" + Bytes(text) + "}");
+            Assert.Equal(expected, printer.Accept().ReadToEnd());
         }
-        finally { printer.Stop(); }
     }
 
     [Fact]

@@ -121,7 +121,7 @@ public class SerialDeviceTests
             {
                 AppFixture.Settings(van, "Serial", "", terminal.Port, 9600);
                 PortManager.catSerial = null;
-                app.OnUi(() => { app.Form.Show(); ((Button)app.Form.Controls.Find("btn_cattest", true)[0]).PerformClick(); return 0; });
+                app.Click("btn_cattest");
                 byte[] expected = Terminal.Trimmed(van == "KICC" ? KiccHelper.CatInitialize() : KisHelper.CatInitialize());
                 Assert.Equal(expected, terminal.Read(expected.Length));
                 Assert.False(PortManager.catSerial.isOpen);
@@ -138,9 +138,9 @@ public class SerialDeviceTests
         {
             AppFixture.Settings("KICC", "LAN", "127.0.0.2");
             PortManager.CIDSerial = null;
+            app.Click("btn_cidsetting");
             app.OnUi(() =>
             {
-                ((Button)app.Form.Controls.Find("btn_cidsetting", true)[0]).PerformClick();
                 CidSettingcs window = Application.OpenForms.OfType<CidSettingcs>().Last();
                 ((ComboBox)window.Controls.Find("CID_comlist", true)[0]).SelectedItem = box.Port;
                 ((Button)window.Controls.Find("connectbtn", true)[0]).PerformClick();

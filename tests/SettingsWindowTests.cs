@@ -17,12 +17,11 @@ public class SettingsWindowTests
 
     public SettingsWindowTests(AppFixture app) { this.app = app; }
 
-    private T Open<T>(string button) where T : Form => app.OnUi(() =>
+    private T Open<T>(string button) where T : Form
     {
-        app.Form.Show();
-        ((Button)app.Form.Controls.Find(button, true)[0]).PerformClick();
-        return Application.OpenForms.OfType<T>().Last();
-    });
+        app.Click(button);
+        return app.OnUi(() => Application.OpenForms.OfType<T>().Last());
+    }
 
     private static T Control<T>(Form window, string name) where T : Control => (T)window.Controls.Find(name, true)[0];
 

@@ -10,6 +10,7 @@ using Xunit;
 public class Terminal : IDisposable
 {
     private readonly TcpListener listener;
+    private Task<TcpClient> pending;
     public TcpClient Client;
 
     public Terminal(string ip, int port)
@@ -18,10 +19,14 @@ public class Terminal : IDisposable
         listener.Start();
     }
 
+    public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
+
+    /// <summary>An accept that timed out stays pending, so it takes the next connection.</summary>
     public bool TryAccept(int ms)
     {
-        Task<TcpClient> accept = listener.AcceptTcpClientAsync();
-        if (!accept.Wait(ms)) return false;
+        Task<TcpClient> accept = pending ?? listener.AcceptTcpClientAsync();
+        pending = accept.Wait(ms) ? null : accept;
+        if (pending != null) return false;
         Client?.Close();
         Client = accept.Result;
         Client.ReceiveTimeout = 5000;
