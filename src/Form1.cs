@@ -110,6 +110,7 @@ namespace SystemTrayApp
                 if (PortManager.catSerial == null)
                 {
                     PortManager.catSerial = new Serial(webSockServer.getWebSock(), HardwareList.CAT);
+                    PortManager.catSerial.setMainForm(this);
                 }
                 PortManager.catSerial.ValidateConnection();
             }

@@ -58,19 +58,6 @@ namespace SystemTrayApp
                         string clientIP = socket.ConnectionInfo.ClientIpAddress;
 
                         Console.WriteLine("onopen");
-                        // Invoke로 Thread간 내부의 GUI를 접근하기
-                        if (this.mainFrm.InvokeRequired)
-                        {
-                            del_CheckConnected d_conn = new del_CheckConnected(this.mainFrm.CheckConnected);
-                            this.mainFrm.Invoke(d_conn, new Object[] { true });
-                        }
-                        else
-                        {
-                            this.mainFrm.CheckConnected(true);
-                        }
-
-
-                        this.mainFrm.CheckConnected(true);
 
                         if (clientIP == "127.0.0.1")
                         {
@@ -80,6 +67,18 @@ namespace SystemTrayApp
                                 this.socket = socket;
                                 this.connectedSocket.Add(this.socket);
                                 Console.WriteLine("Connected " + socket.ConnectionInfo.Host);
+                                // Invoke로 Thread간 내부의 GUI를 접근하기
+                                if (this.mainFrm.InvokeRequired)
+                                {
+                                    del_CheckConnected d_conn = new del_CheckConnected(this.mainFrm.CheckConnected);
+                                    this.mainFrm.Invoke(d_conn, new Object[] { true });
+                                }
+                                else
+                                {
+                                    this.mainFrm.CheckConnected(true);
+                                }
+
+                                this.mainFrm.CheckConnected(true);
                             }
                             else
                             {
@@ -107,6 +106,7 @@ namespace SystemTrayApp
                             {
                                 PortManager.catSerial.SetWebSock(socket);
                             }
+                            PortManager.catSerial.setMainForm(this.mainFrm);
                         }
                         if (PortManager.CIDSerial != null)
                             PortManager.CIDSerial.SetWebSock(socket);
@@ -115,22 +115,21 @@ namespace SystemTrayApp
                     {
                         Console.WriteLine("Disconnected " + socket.ConnectionInfo.Host);
 
-                        if (this.mainFrm.InvokeRequired)
-                        {
-                            del_CheckConnected d_conn = new del_CheckConnected(this.mainFrm.CheckConnected);
-                            this.mainFrm.Invoke(d_conn, new Object[] { false });
-                        }
-                        else
-                        {
-                            this.mainFrm.CheckConnected(false);
-                        }
-
                         if (connectedSocket.ToArray().Length != 0)
                         {
                             if (this.connectedSocket[0].Equals(socket))
                             {
                                 connectedSocket.Clear();
                                 this.socket = null;
+                                if (this.mainFrm.InvokeRequired)
+                                {
+                                    del_CheckConnected d_conn = new del_CheckConnected(this.mainFrm.CheckConnected);
+                                    this.mainFrm.Invoke(d_conn, new Object[] { false });
+                                }
+                                else
+                                {
+                                    this.mainFrm.CheckConnected(false);
+                                }
 
                                 if (PortManager.catSerial != null)
                                 {

@@ -85,6 +85,7 @@ public class SerialDeviceTests
                     byte[] expected = LanTerminalTests.Expected(type, type == "testprint");
                     Assert.Equal(expected, terminal.Read(expected.Length));
                 }
+                Assert.True(AppFixture.Until(() => app.Text("lbl_catport") == "CAT 포트 : 열림"));
                 byte[] answer = new byte[] { 0x06, 0x02, 0x00, 0x10, 0x04, 0xFD }.Concat(euckr.GetBytes("승인 0001")).Concat(new byte[] { 0x03 }).ToArray();
                 terminal.Write(answer);
                 SerialDevice.Deliver(PortManager.catSerial, answer.Length);
@@ -102,6 +103,7 @@ public class SerialDeviceTests
                 SerialDevice.Deliver(PortManager.catSerial, answer.Length);
                 Assert.Equal("\u0002D1\u001c0000\u001c", LanTerminalTests.Relayed(page.NextJson()));
                 Assert.True(AppFixture.Until(() => !PortManager.catSerial.isOpen));
+                Assert.True(AppFixture.Until(() => app.Text("lbl_catport") == "CAT 포트 : 닫힘"));
 
                 page.Send(Page.Request("cashApproval", "kis", LanTerminalTests.Frame("cashApproval")));
                 terminal.Read(LanTerminalTests.Expected("cashApproval", false).Length);

@@ -20,6 +20,7 @@ public class StartTests
 
         first.Send("{\"requesttype\":\"cat_info\"}");
         Assert.Equal("cat_info", first.NextJson()["requesttype"].ToString());
+        Assert.False(AppFixture.Until(() => app.Text("lbl_connect") != "POS 연결됨", 1000), "the refused page does not hide the served one");
 
         first.Dispose();
         Assert.True(AppFixture.Until(() => app.Text("lbl_connect") == "POS 연결 안됨"));
