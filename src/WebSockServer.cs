@@ -77,8 +77,6 @@ namespace SystemTrayApp
                                 {
                                     this.mainFrm.CheckConnected(true);
                                 }
-
-                                this.mainFrm.CheckConnected(true);
                             }
                             else
                             {
