@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
@@ -34,11 +35,20 @@ public class AppFixture
 
     public T OnUi<T>(Func<T> f) => (T)Form.Invoke(f);
 
+    public static T Control<T>(Form window, string name) where T : Control => (T)window.Controls.Find(name, true)[0];
+
     /// <summary>Clicks one of the main window's buttons, as the user would.</summary>
     public void Click(string button) =>
-        OnUi(() => { Form.Show(); ((Button)Form.Controls.Find(button, true)[0]).PerformClick(); return 0; });
+        OnUi(() => { Form.Show(); Control<Button>(Form, button).PerformClick(); return 0; });
 
-    public string Text(string control) => OnUi(() => Form.Controls.Find(control, true)[0].Text);
+    /// <summary>Clicks the main window's button that opens a window, and returns that window.</summary>
+    public T Open<T>(string button) where T : Form
+    {
+        Click(button);
+        return OnUi(() => Application.OpenForms.OfType<T>().Last());
+    }
+
+    public string Text(string control) => OnUi(() => Control<Control>(Form, control).Text);
 
     public static void Settings(string van, string catInterface, string ip = "", string com = "", int baud = 0)
     {

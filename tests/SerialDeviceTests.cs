@@ -140,12 +140,11 @@ public class SerialDeviceTests
         {
             AppFixture.Settings("KICC", "LAN", "127.0.0.2");
             PortManager.CIDSerial = null;
-            app.Click("btn_cidsetting");
+            CidSettingcs window = app.Open<CidSettingcs>("btn_cidsetting");
             app.OnUi(() =>
             {
-                CidSettingcs window = Application.OpenForms.OfType<CidSettingcs>().Last();
-                ((ComboBox)window.Controls.Find("CID_comlist", true)[0]).SelectedItem = box.Port;
-                ((Button)window.Controls.Find("connectbtn", true)[0]).PerformClick();
+                AppFixture.Control<ComboBox>(window, "CID_comlist").SelectedItem = box.Port;
+                AppFixture.Control<Button>(window, "connectbtn").PerformClick();
                 return 0;
             });
             Assert.Equal(CIDHelper.GetVer(), box.Read(22));

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using SystemTrayApp;
 using Xunit;
 using Settings = SystemTrayApp.Properties.Settings;
+using static AppFixture;
 
 /// <summary>The settings windows, opened from the main window and driven through their controls.</summary>
 [Collection("App")]
@@ -16,14 +17,6 @@ public class SettingsWindowTests
     private readonly AppFixture app;
 
     public SettingsWindowTests(AppFixture app) { this.app = app; }
-
-    private T Open<T>(string button) where T : Form
-    {
-        app.Click(button);
-        return app.OnUi(() => Application.OpenForms.OfType<T>().Last());
-    }
-
-    private static T Control<T>(Form window, string name) where T : Control => (T)window.Controls.Find(name, true)[0];
 
     /// <summary>Clicks a button whose refusal shows a message box, and closes that box.</summary>
     private string ClickAndDismiss(Button button)
@@ -49,7 +42,7 @@ public class SettingsWindowTests
         foreach (var (van, device) in new[] { ("KICC", "TS-167"), ("SMARTRO", "SMT-T263"), ("KIS", "KIS-3410") })
         {
             Save(van, "LAN", "127.0.0.9", "", -1, device);
-            CatSettings window = Open<CatSettings>("btn_catsetting");
+            CatSettings window = app.Open<CatSettings>("btn_catsetting");
             app.OnUi(() =>
             {
                 Assert.True(Control<RadioButton>(window, "cat_tcp").Checked);
@@ -63,7 +56,7 @@ public class SettingsWindowTests
 
         foreach (var (device, van) in new[] { ("KIS-7430", "KIS"), ("KIS-3410", "KIS"), ("TS-132N", "KICC"), ("TS-167", "KICC"), ("SMT-T263", "SMARTRO") })
         {
-            CatSettings window = Open<CatSettings>("btn_catsetting");
+            CatSettings window = app.Open<CatSettings>("btn_catsetting");
             app.OnUi(() =>
             {
                 Control<ComboBox>(window, "device_combox").SelectedItem = device;
@@ -87,7 +80,7 @@ public class SettingsWindowTests
             Settings.Default.CID_COM = cid.Port;
             Settings.Default.Save();
 
-            CatSettings window = Open<CatSettings>("btn_catsetting");
+            CatSettings window = app.Open<CatSettings>("btn_catsetting");
             app.OnUi(() =>
             {
                 Control<RadioButton>(window, "cat_serial").PerformClick();
@@ -107,7 +100,7 @@ public class SettingsWindowTests
             Assert.Equal(("Serial", "", cat.Port, 38400), (Settings.Default.catInterface, Settings.Default.CAT_IP, Settings.Default.CAT_COM, Settings.Default.CAT_Baud));
             Assert.Equal("CAT : TS-132N / KICC / Serial / " + cat.Port + " / 38400", app.Text("lbl_catinfo"));
 
-            window = Open<CatSettings>("btn_catsetting");
+            window = app.Open<CatSettings>("btn_catsetting");
             Assert.Equal(cat.Port + "(CAT)", app.OnUi(() => Control<ComboBox>(window, "serialportlist").SelectedItem));
             Assert.Equal("38400", app.OnUi(() => Control<ComboBox>(window, "baudspeed").SelectedItem));
             app.OnUi(() => { window.Close(); return 0; });
@@ -122,7 +115,7 @@ public class SettingsWindowTests
         {
             Save("KIS", "Serial", "", cat.Port, 9600, "KIS-7430");
             Settings.Default.CID_COM = "";
-            CidSettingcs window = Open<CidSettingcs>("btn_cidsetting");
+            CidSettingcs window = app.Open<CidSettingcs>("btn_cidsetting");
             app.OnUi(() => Control<ComboBox>(window, "CID_comlist").SelectedItem = cat.Port + "(CAT)");
             ClickAndDismiss(Control<Button>(window, "savebtn"));
             Assert.Equal("", Settings.Default.CID_COM);
@@ -136,7 +129,7 @@ public class SettingsWindowTests
             Assert.Equal((cid.Port, 19200), (Settings.Default.CID_COM, Settings.Default.CID_BAUD));
             Assert.StartsWith("CID : " + cid.Port + " / ", app.Text("lbl_cidinfo"));
 
-            window = Open<CidSettingcs>("btn_cidsetting");
+            window = app.Open<CidSettingcs>("btn_cidsetting");
             Assert.Equal(cid.Port + "(CID)", app.OnUi(() => Control<ComboBox>(window, "CID_comlist").SelectedItem));
             app.OnUi(() => { window.Close(); return 0; });
         }
@@ -149,7 +142,7 @@ public class SettingsWindowTests
         using (SerialDevice printer = new SerialDevice())
         {
             db.AddHardware(0, "EPSON Printer", printer.Port, 9600);
-            HardwareSetting window = Open<HardwareSetting>("btn_hardware");
+            HardwareSetting window = app.Open<HardwareSetting>("btn_hardware");
             DataGridView grid = Control<DataGridView>(window, "hardwareList");
             Assert.Equal(new object[] { "EPSON Printer", printer.Port, 9600 }, app.OnUi(() => grid.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value).ToArray()));
 
@@ -165,7 +158,7 @@ public class SettingsWindowTests
 
             Hardware held = Hardware.Deserialize(new[] { "EPSON Printer", printer.Port, "9600" });
             Assert.True(held.OpenPort());
-            window = Open<HardwareSetting>("btn_hardware");
+            window = app.Open<HardwareSetting>("btn_hardware");
             grid = Control<DataGridView>(window, "hardwareList");
             app.OnUi(() =>
             {
@@ -184,7 +177,7 @@ public class SettingsWindowTests
     [Fact]
     public void PrinterSettingsOpenFromTheMainWindow()
     {
-        printerSettings window = Open<printerSettings>("btn_printer");
+        printerSettings window = app.Open<printerSettings>("btn_printer");
         Assert.True(app.OnUi(() => window.Visible));
         app.OnUi(() => { window.Close(); return 0; });
     }
