@@ -94,6 +94,9 @@ namespace SystemTrayApp
             else if (van == "KIS") {
                 selectedVan = VAN.KIS;
             }
+            else if (van == "SMARTRO") {
+                selectedVan = VAN.SMARTRO;
+            }
             device_combox.SelectedItem = Properties.Settings.Default.CATNAME;
         }
      
@@ -180,6 +183,11 @@ namespace SystemTrayApp
 
         private void saveBtn_Clicked(object sender, EventArgs args)
         {
+            if (selectedInterface == CatInterface.Serial && (serialportlist.SelectedItem == null || baudspeed.SelectedItem == null))
+            {
+                MessageBox.Show("포트와 속도를 선택해주세요.");
+                return;
+            }
             // These values are assigned to Settings before the port check below. If that check
             // refuses the port, Reload puts the saved values back in force.
             Properties.Settings.Default.VAN = selectedVan.ToString();

@@ -91,6 +91,11 @@ namespace SystemTrayApp
 
         private void savebtn_Click(object sender, EventArgs e)
         {
+            if (CID_comlist.SelectedItem == null)
+            {
+                MessageBox.Show("포트를 선택해주세요.");
+                return;
+            }
             string temp = CID_comlist.SelectedItem.ToString();
             temp = temp.Replace("(CAT)", "");
             temp = temp.Replace("(CID)", "");
@@ -125,6 +130,11 @@ namespace SystemTrayApp
 
         private void connectbtn_Click(object sender, EventArgs e)
         {
+            if (CID_comlist.SelectedItem == null)
+            {
+                MessageBox.Show("포트를 선택해주세요.");
+                return;
+            }
             string temp = CID_comlist.SelectedItem.ToString();
             temp = temp.Replace("(CAT)", "");
             temp = temp.Replace("(CID)", "");

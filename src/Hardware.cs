@@ -51,9 +51,9 @@ namespace SystemTrayApp
 
         private void Port_DataReceived(object sender, SerialDataReceivedEventArgs args)
         {
-            // ReadExisting decodes with the port's encoding and GetBytes re-encodes with the
-            // system ANSI code page, so non-ASCII bytes may not round-trip unchanged.
-            byte[] data = Encoding.Default.GetBytes(port.ReadExisting());
+            // The bytes as the device sent them, so non-ASCII bytes reach the page unchanged.
+            byte[] data = new byte[port.BytesToRead];
+            port.Read(data, 0, data.Length);
             JObject jsonObj = new JObject();
             jsonObj["reqeuesttype"] = "ReceiveFromSerial";
             jsonObj["com"] = COM;
@@ -103,8 +103,9 @@ namespace SystemTrayApp
                         HdList.Add(COM, this);
                     }
                     else{
-                        // Reopens the registered owner's port, not this instance's, so
-                        // DataReceived fires on the owner and goes to its socket.
+                        // Reopens the registered owner's port, which this instance then shares,
+                        // so DataReceived fires on the owner and goes to its socket.
+                        port = HdList[COM].port;
                         if (!HdList[COM].port.IsOpen) {
                             HdList[COM].port.Open();
                         }
@@ -122,8 +123,8 @@ namespace SystemTrayApp
         }
 
         /// <summary>
-        /// Closes the port held in HdList for that name; returns false when it is not open, else
-        /// the port's IsOpen after Close.
+        /// Closes the port held in HdList for that name; returns true once it is closed, false
+        /// when it was not open.
         /// </summary>
         public static bool ClosePort(string com)
         {
@@ -136,11 +137,11 @@ namespace SystemTrayApp
             {
                  return false;
             }
-            return tempPort.IsOpen;
+            return !tempPort.IsOpen;
         }
         /// <summary>
-        /// Returns the port's IsOpen after Close, so success is reported as false; the LKPrint
-        /// branch reports success as true. The entry stays in HdList.
+        /// Returns true when the port was closed, as the LKPrint branch does. The entry stays in
+        /// HdList.
         /// </summary>
         public bool ClosePort()
         {
@@ -150,7 +151,7 @@ namespace SystemTrayApp
                 if (port != null && port.IsOpen)
                 {
                     port.Close();
-                    isClose = port.IsOpen;
+                    isClose = !port.IsOpen;
                 }
             }
             else

@@ -52,7 +52,7 @@ namespace SystemTrayApp
 
         /// <summary>
         /// Removes the database row first, then the grid row. Any exception, such as a null COM
-        /// cell, is swallowed, so a partial removal is possible.
+        /// cell, is shown to the user, and the steps after it are skipped.
         /// </summary>
         private void Delete_Clicked(object sender, System.EventArgs e) 
         {
@@ -67,8 +67,9 @@ namespace SystemTrayApp
                     Hardware.ClosePort(com);
                     hardwareList.Rows.RemoveAt(currentMouseOverRow);
                 }
-                catch(Exception)
+                catch(Exception ex)
                 {
+                    MessageBox.Show(ex.Message);
                 }
            }
         }
@@ -88,9 +89,8 @@ namespace SystemTrayApp
 					com = r.Cells[1].Value.ToString();
 				}
 				if(r.Cells[2].Value != null) {
-					// Non-numeric baud text throws here and aborts the save loop, leaving the form
-					// open.
-					baud = Convert.ToInt32(r.Cells[2].Value);
+					// Non-numeric baud text leaves baud at 0, so the row is skipped like an empty one.
+					int.TryParse(r.Cells[2].Value.ToString(), out baud);
 				}
 				if(!string.IsNullOrEmpty(hd_name) && !string.IsNullOrEmpty(com) && baud != 0) {
 					DatabaseHandler sqlite=new DatabaseHandler();

@@ -1,18 +1,20 @@
 using System.Net;
+using System.Net.Sockets;
 
 namespace SystemTrayApp
 {
     static class IPV4Parser
     {
         /// <summary>
-        /// TryParse also accepts IPv6 and short forms, so "1" parses as 0.0.0.1.
+        /// Only the dotted form with four parts: TryParse alone also accepts IPv6 and short forms
+        /// such as "1" (0.0.0.1).
         /// </summary>
         static bool ISValidIP(string ipAddr) {
             if (string.IsNullOrEmpty(ipAddr)) {
                 return false;
             }
             IPAddress parsedIP;
-            if(IPAddress.TryParse(ipAddr, out parsedIP)) {
+            if(IPAddress.TryParse(ipAddr, out parsedIP) && parsedIP.AddressFamily == AddressFamily.InterNetwork && ipAddr.Split('.').Length == 4) {
                 return true;
             }else{
                 return false;

@@ -58,8 +58,8 @@ namespace SystemTrayApp
             return reqApproval(data);
         }
         /// <summary>
-        /// B3 and B4 match neither branch below, so no approval date or number fields are written
-        /// for them.
+        /// B3 takes the approvals' branch below and B4 the cancels', so both write the approval
+        /// date and number area.
         /// </summary>
         public static byte[] selfCashApproval(JObject data) {
             data["divcode"] = "B3";
@@ -131,7 +131,7 @@ namespace SystemTrayApp
             charArr = null;
 
             //거절에는 승인일자번호 넣어줘야함.
-            if (divCode == "D1" || divCode == "I1" || divCode == "B1")
+            if (divCode == "D1" || divCode == "I1" || divCode == "B1" || divCode == "B3")
             {
                 for (int i = 0; i < 6; i++)
                 {
@@ -142,7 +142,7 @@ namespace SystemTrayApp
                     sendData[dataLeng++] = (byte)0x20;
                 }
             }
-            else if (divCode == "D4" || divCode == "I4" || divCode == "B2")
+            else if (divCode == "D4" || divCode == "I4" || divCode == "B2" || divCode == "B4")
             {
                 // apprDate is copied as-is without padding, so its length must already match the
                 // field width.
@@ -240,8 +240,7 @@ namespace SystemTrayApp
         }
 
         private static string getPosTransNum() {
-            // DateTime.Now.Date is a full date-time, so the string holds a time with colons and
-            // slashes; removing ':' and '-' does not make it fixed-length.
+            // The date twice without its '-', less the first two digits: at most 14 characters.
             return (getCUrrentDate() + getCUrrentDate())
             .Replace(":", "").Replace(":", "").Replace(":", "").Replace("-", "")
             .Replace("-", "").Replace("-", "").Substring(2);
@@ -249,7 +248,7 @@ namespace SystemTrayApp
 
         private static String getCUrrentDate()
         {
-            return DateTime.Now.Year + "-" + DateTime.Now.Month + "-" + DateTime.Now.Date;
+            return DateTime.Now.Year + "-" + DateTime.Now.Month + "-" + DateTime.Now.Day;
         }
 
 

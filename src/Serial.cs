@@ -111,10 +111,9 @@ namespace SystemTrayApp
                         port.Open();
                         isOpen = port.IsOpen;
                     }
-                    catch (IOException e)
+                    catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                     {
-                        // This JSON reply is built but never sent, so an open failure only leaves
-                        // isOpen false.
+                        // An open failure leaves isOpen false and is sent to the page, if one is connected.
                         if(socket != null)
                         {
                             JObject jSend = new JObject();
@@ -125,6 +124,7 @@ namespace SystemTrayApp
                             jSend["devicetype"] = "CID";
                             jSend["devicename"] = Properties.Settings.Default.CIDNAME;
                             jSend["response"] = jresponse;
+                            socket.Send(jSend.ToString());
                         }
                     }
 
@@ -148,9 +148,9 @@ namespace SystemTrayApp
         }
         /// <summary>
         /// If no KIS data has arrived, the port is closed. If data has arrived, the check runs
-        /// again.
+        /// again 5 seconds later.
         /// </summary>
-        private void KisTimeout()
+        private async void KisTimeout()
         {
             if(port != null && !port.IsOpen)
             {
@@ -161,7 +161,7 @@ namespace SystemTrayApp
                 return;
             }
             Console.WriteLine("Check Kis receive data");
-            Task.Delay(5000);
+            await Task.Delay(5000);
             if (!KISReceive)
             {
                 try
@@ -483,7 +483,7 @@ namespace SystemTrayApp
         /// </summary>
         public void ValidateConnection()
         {
-            if(hardware == HardwareList.CAT)
+            if(hardware == HardwareList.CAT && port != null)
             {
                 Open();
                 string VAN = Properties.Settings.Default.VAN;
@@ -579,18 +579,15 @@ namespace SystemTrayApp
 
                                         if (socket != null)
                                         {
-                                            byte[] responseBytes = new byte[bIdx];
+                                            byte[] responseBytes = new byte[Math.Max(bIdx - 5, 0)];
 
                                             // The port is closed before the copy, so this exchange
                                             // takes no more bytes. The buffer is then released,
                                             // and the trailer branch recreates it.
                                             Close();
-                                            // Copy bIdx payload bytes starting at offset 5 of the
-                                            // receive buffer. The room check before storing keeps
-                                            // bIdx at most Length - 5 (2043 for a 2048-byte
-                                            // buffer), so the read ends at or before index 2048
-                                            // and stays in range.
-                                            Array.ConstrainedCopy(this.buf, 5, responseBytes, 0, bIdx);
+                                            // Copy the payload that follows the 5-byte header: the
+                                            // bIdx - 5 bytes from offset 5 of the receive buffer.
+                                            Array.ConstrainedCopy(this.buf, 5, responseBytes, 0, responseBytes.Length);
 
                                             this.buf = null;
 
@@ -639,7 +636,9 @@ namespace SystemTrayApp
                             }
                             catch (InvalidOperationException e)
                             {
+                                // The port was closed: nothing more can be read.
                                 Console.WriteLine(e.Message);
+                                break;
                             }
                         }
 
@@ -739,10 +738,9 @@ namespace SystemTrayApp
                                             {
                                                 JObject jSend = new JObject();
                                                 JObject jresponse = new JObject();
-                                                // The whole 1024-byte buffer is encoded, including
-                                                // the STX at index 0 and any unused zero bytes after
-                                                // the frame.
-                                                jresponse["data"] = Encoding.Default.GetString(buf);
+                                                // The idx bytes of the frame are encoded, including
+                                                // the STX at index 0.
+                                                jresponse["data"] = Encoding.Default.GetString(buf, 0, idx);
                                                 jSend["devicetype"] = "CAT";
                                                 jSend["devicename"] = Properties.Settings.Default.CATNAME;
                                                 jSend["response"] = jresponse;
@@ -818,8 +816,8 @@ namespace SystemTrayApp
                 }
             }
             // A CAT port is disposed but the field is kept, so isOpen reads back false from the
-            // disposed object.
-            if (hardware == HardwareList.CAT)
+            // disposed object. Without a CAT_COM there is no port to close.
+            if (hardware == HardwareList.CAT && port != null)
             {
                 port.Close();
                 port.Dispose();
@@ -881,7 +879,7 @@ namespace SystemTrayApp
                     
 
                 }
-            });
+            }).Wait();
            
             return retcode;
 

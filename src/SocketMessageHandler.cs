@@ -1,4 +1,5 @@
 using Fleck;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Data;
@@ -72,10 +73,16 @@ namespace SystemTrayApp
                 }
                 hd.connectedSocket = socket;
                 hd.OpenPort();
-                hd.sendData(content);
-                if (persistent == false)
+                try
                 {
-                    hd.ClosePort();
+                    hd.sendData(content);
+                }
+                finally
+                {
+                    if (persistent == false)
+                    {
+                        hd.ClosePort();
+                    }
                 }
                 ds.Dispose();
                 ds = null;
@@ -148,16 +155,15 @@ namespace SystemTrayApp
             {
                 try
                 {
-                    var response = await client.GetAsync(new Uri("http://localhost/?" + req));
+                    using var response = await client.GetAsync(new Uri("http://localhost/?" + req));
                     var responseString = response.Content.ReadAsStringAsync().Result;
                     Console.WriteLine(responseString);
                     await socket.Send(responseString);
-                    response.Dispose();
                 }
                 catch (Exception e)
                 {
                     Console.WriteLine(e.Message);
-                    var reponseString = "kiccError({\"error\":\"true\",\"reason\":\"Connection Refused\",\"msg\":\"" + e.Message + "\"})n   ";
+                    var reponseString = "kiccError({\"error\":\"true\",\"reason\":\"Connection Refused\",\"msg\":" + JsonConvert.ToString(e.Message) + "})";
                     await socket.Send(reponseString);
                 }
             }

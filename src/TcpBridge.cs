@@ -15,7 +15,8 @@ namespace SystemTrayApp
 
         public TcpBridge()
         {
-            ipad = IPAddress.Parse(getIP4Address());
+            // Loopback only: the bridge relays to the WebSocket server, which serves this PC alone.
+            ipad = IPAddress.Loopback;
             Console.WriteLine("local : " + ipad.AddressFamily.ToString());
 
             listener = new TcpListener(ipad, 50000);
@@ -37,7 +38,10 @@ namespace SystemTrayApp
 
 
             }
-            catch { }
+            catch (Exception e)
+            {
+                Console.WriteLine("TcpBridge start() : " + e.Message);
+            }
         }
         public void Stop()
         {

@@ -15,6 +15,7 @@ namespace SystemTrayApp
         private TcpClient clientSock;
         private NetworkStream stream;
         private WebSocket sock;
+        private EventHandler<MessageEventArgs> onMessage;
 
         private volatile bool _shouldStop;
 
@@ -47,13 +48,16 @@ namespace SystemTrayApp
             encoded_string = encoder.GetString(b_msg, 0, readCount);
             Console.WriteLine(encoded_string.Length);
             if (encoded_string.Length != 0) {
-                this.sock.OnMessage += (sender, e) => {
-                    MessageBox.Show("OnMessage");
+                // One handler at a time, or each reply would be written once per earlier message.
+                this.sock.OnMessage -= this.onMessage;
+                this.onMessage = (sender, e) => {
+                    Console.WriteLine("OnMessage");
                     string msg = e.Data;
                     byte[] b_sendmsg = encoder.GetBytes(msg);
                     stream.Write(b_sendmsg, 0, b_sendmsg.Length);
                     Console.WriteLine(msg);
                 };
+                this.sock.OnMessage += this.onMessage;
 
                 this.sock.OnClose += (sender, e) => {
                 };
@@ -72,7 +76,7 @@ namespace SystemTrayApp
                     this.sock.SendAsync(encoded_string, SendCompleted);
                 }
 
-                MessageBox.Show("websocket send");
+                Console.WriteLine("websocket send");
             }
 
         }
@@ -90,6 +94,13 @@ namespace SystemTrayApp
                         this.clientSock = this.bridge.AcceptTcpClient();
 
                         Console.WriteLine("tcp connect");
+
+                        // A client that has closed its side reads as readable with nothing to read.
+                        if (this.connectedClient.ToArray().Length != 0 && this.connectedClient[0].Client.Poll(0, SelectMode.SelectRead) && this.connectedClient[0].Available == 0)
+                        {
+                            this.connectedClient[0].Close();
+                            this.connectedClient.Clear();
+                        }
 
                         if (this.connectedClient.ToArray().Length == 0)
                         {
@@ -110,7 +121,7 @@ namespace SystemTrayApp
 
                 }
                 catch (Exception e) {
-                    this.clientSock.Close();
+                    this.clientSock?.Close();
                     this.clientSock = null;
                     this.connectedClient.Clear();
 

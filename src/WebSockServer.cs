@@ -2,6 +2,7 @@ using Fleck;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace SystemTrayApp
@@ -144,11 +145,11 @@ namespace SystemTrayApp
                             }
                         }
                     };
-                    socket.OnMessage = message =>
+                    socket.OnMessage = async message =>
                     {
                         try
                         {
-                            MessageHandler(message, socket);
+                            await MessageHandler(message, socket);
                         }
                         catch (Exception e)
                         {
@@ -163,7 +164,7 @@ namespace SystemTrayApp
             }
         }
 
-        private async void MessageHandler(string message, IWebSocketConnection socket)
+        private async Task MessageHandler(string message, IWebSocketConnection socket)
         {
             JObject json = JObject.Parse(message);
             Console.WriteLine("request Type = " + json["requesttype"]);

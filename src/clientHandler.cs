@@ -73,15 +73,16 @@ namespace SystemTrayApp
                             // Korean code page 949 under its .NET name.
                             Encoding ec = System.Text.Encoding.GetEncoding("ks_c_5601-1987");
 
-                            // Reads until the terminal closes its side; each read lands at offset
-                            // 0 of the same buffer.
-                            while (stream.Read(bytes, 0, bytes.Length) != 0)
+                            // Reads until the terminal closes its side; each read lands after the
+                            // bytes already read.
+                            int read = 0, n;
+                            while ((n = stream.Read(bytes, read, bytes.Length - read)) != 0)
                             {
+                                read += n;
                             }
 
-                            // Skips a 5-byte header and decodes the remaining 1019 bytes (1024 -
-                            // 5), however many arrived.
-                            strResult = ec.GetString(bytes, 5, bytes.Length-5);
+                            // Skips a 5-byte header and decodes the bytes that arrived after it.
+                            strResult = ec.GetString(bytes, 5, read - 5);
 
                             if (socket != null)
                             {
@@ -133,7 +134,7 @@ namespace SystemTrayApp
                             clientSocket.Close();
                         }
 
-                        stream.Close(0);
+                        stream?.Close(0);
                         connectedClients.Remove(clientSocket);
                         clientSocket = null;
                         stream = null;

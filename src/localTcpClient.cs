@@ -142,13 +142,20 @@ namespace SystemTrayApp
         {
 
             // The message box only warns; EndWrite below still runs and blocks until the write
-            // finishes or fails.
+            // finishes or fails, and a failed write shows the same message.
             if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(1)))
             {
                 MessageBox.Show("데이터 전송에 실패 했습니다.\n 단말기 전원 또는 연결선(LAN) 을 확인해 주세요.");
             }
+            try
+            {
                 writeStream.EndWrite(ar);
                 writeStream.Flush();
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("데이터 전송에 실패 했습니다.\n 단말기 전원 또는 연결선(LAN) 을 확인해 주세요.");
+            }
 
             Console.WriteLine(ar.IsCompleted.ToString());
             // The half-second pause gives the terminal time to read the bytes before the socket is
@@ -215,8 +222,9 @@ namespace SystemTrayApp
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                MessageBox.Show(e.Message);
             }
         }
 
@@ -271,7 +279,7 @@ namespace SystemTrayApp
 
         /// <summary>
         /// SMARTRO receive loop. It reads one chunk, reacts to its first byte, then calls itself
-        /// again until 0x10 or 0x15 ends it. A plain 0x06 only keeps the loop going.
+        /// again until 0x10, 0x15 or a closed connection ends it. A plain 0x06 only keeps the loop going.
         /// </summary>
         private async void SMTMessageHandler(NetworkStream stream, IWebSocketConnection sock)
         {
@@ -280,9 +288,13 @@ namespace SystemTrayApp
             string recvMsg = "";
             byte[] ackByte = new byte[] { ACK,ACK,ACK};
             Console.WriteLine(stream.DataAvailable);
-            // Eq is not used, so the whole 1024-byte buffer is decoded below, including stale or
-            // zero bytes past the end of the read.
+            // Only the Eq bytes read are decoded below; 0 means the terminal closed its side.
             int Eq = await stream.ReadAsync(recvBuffer, 0, 1024);
+            if (Eq == 0)
+            {
+                DisConnect();
+                return;
+            }
             
             Console.WriteLine("RECV FIRST BYTES = " + recvBuffer[0].ToString("x2"));
             switch (recvBuffer[0])
@@ -295,7 +307,7 @@ namespace SystemTrayApp
                     // Sends three ACK bytes before relaying, so the terminal counts the frame as
                     // delivered even if the web send fails.
                     await stream.WriteAsync(ackByte, 0, ackByte.Length);
-                    recvMsg = Encoding.Default.GetString(recvBuffer, 0, recvBuffer.Length);
+                    recvMsg = Encoding.Default.GetString(recvBuffer, 0, Eq);
                     JObject resultObj = new JObject();
                     JObject response = new JObject();
                     response["data"] = recvMsg;
@@ -326,7 +338,7 @@ namespace SystemTrayApp
                   
                     return;
                 case 0x02:
-                    recvMsg = Encoding.Default.GetString(recvBuffer, 0, recvBuffer.Length);
+                    recvMsg = Encoding.Default.GetString(recvBuffer, 0, Eq);
                     // The text before the 0x03 marker is split into fields at each 0x1C byte. The
                     // four characters at offset 5 of the first field are the response code, so
                     // that field must be at least 9 characters long.
@@ -409,6 +421,9 @@ namespace SystemTrayApp
                     IAsyncResult ar = client.BeginConnect(ipAddress, port, null, null);
                     if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(2)))
                     {
+                        // The pending connect is dropped, so the next send starts afresh.
+                        client.Close();
+                        client = null;
                         MessageBox.Show("단말기에 연결할수 없습니다. \r\n 네트워크 연결상태를 확인해주세요.");
                         return;
                     }
@@ -512,7 +527,7 @@ namespace SystemTrayApp
 
                         writeStream.Write(data, 0, data.Length);
 
-                        // If a read is already pending from an earlier call, this one cancels its
+                        // If a read is still pending from an earlier call, this one cancels its
                         // own token. The cancel callback then disconnects, and the ReadAsync below
                         // fails with a cancellation that is swallowed.
                         if (!reading)
@@ -540,9 +555,8 @@ namespace SystemTrayApp
                             if (readBytes > 0 && recvBuffer[0] != 0x06 && sock != null)
                             {
                                 string resultMsg = "";
-                                // The whole 1024-byte buffer is decoded, not just readBytes, so
-                                // trailing zero bytes appear as NUL characters in the JSON.
-                                resultMsg = euckr.GetString(recvBuffer);
+                                // Only the readBytes bytes that arrived are decoded.
+                                resultMsg = euckr.GetString(recvBuffer, 0, readBytes);
                                 try
                                 {
                                     JObject resultObj = new JObject();
@@ -568,6 +582,8 @@ namespace SystemTrayApp
                             // token runs the registered DisConnect.
                             cts.Cancel(true);
                         }
+                        // This exchange's reads are over, so the next command is read as well.
+                        reading = false;
                     }
                 }
             }
@@ -588,7 +604,7 @@ namespace SystemTrayApp
 
         /// <summary>
         /// KICC path; same logic as PrivateData, except that when not connected it calls Connect
-        /// first. If Connect fails, client is null and GetStream throws, and the catch swallows it.
+        /// first. If Connect fails, client is null and GetStream throws, and the catch tells the user.
         /// </summary>
         private void KiccSendData(byte[] buffer)
         {
@@ -631,6 +647,7 @@ namespace SystemTrayApp
             }
             catch (Exception)
             {
+                MessageBox.Show("데이터 전송에 실패 했습니다.\n 단말기 전원 또는 연결선(LAN) 을 확인해 주세요.");
             }
         }
 
@@ -703,6 +720,7 @@ namespace SystemTrayApp
                 }
                 catch (Exception)
                 {
+                    MessageBox.Show("데이터 전송에 실패 했습니다.\n 단말기 전원 또는 연결선(LAN) 을 확인해 주세요.");
                 }
             }
             else if (Properties.Settings.Default.VAN == VAN.KIS.ToString())
@@ -785,7 +803,7 @@ namespace SystemTrayApp
                                 {
 
                                     string resultMsg = "";
-                                    resultMsg = euckr.GetString(recvBuffer);
+                                    resultMsg = euckr.GetString(recvBuffer, 0, readBytes);
                                     try
                                     {
                                         JObject resultObj = new JObject();
@@ -807,6 +825,7 @@ namespace SystemTrayApp
                               
                                 cts.Cancel(true);
                             }
+                            reading = false;
                         }
                     }
                 }

@@ -50,6 +50,17 @@ public class AppFixture
 
     public string Text(string control) => OnUi(() => Control<Control>(Form, control).Text);
 
+    /// <summary>Waits for a message box, shown on any thread, closes it and returns its text.</summary>
+    public string Dismiss()
+    {
+        Form box = null;
+        Assert.True(Until(() => (box = OnUi(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox")))) != null), "no message box");
+        string text = OnUi(() => (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box));
+        box.Invoke(new Action(box.Close));
+        Thread.Sleep(200);
+        return text;
+    }
+
     public static void Settings(string van, string catInterface, string ip = "", string com = "", int baud = 0)
     {
         SystemTrayApp.Properties.Settings.Default.VAN = van;

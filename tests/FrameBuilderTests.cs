@@ -32,6 +32,9 @@ public class FrameBuilderTests
         Func<JObject, byte[]>[] builders = { KiccHelper.cardApproval, KiccHelper.cashApproval, KiccHelper.selfCashApproval,
             KiccHelper.CardCancel, KiccHelper.CashCancel, KiccHelper.SelfCashCancel };
         Assert.Equal(new[] { "D1", "B1", "B3", "D4", "B2", "B4" }, builders.Select(b => Encoding.ASCII.GetString(b(Payload()), 5, 2)));
+        // Every frame keeps its fixed length: ETX at 111, whatever the division code.
+        Assert.All(builders, b => Assert.Equal(0x03, b(Payload())[111]));
+        Assert.Equal(Ascii("261213" + "12345678    "), KiccHelper.SelfCashCancel(Payload()).Skip(49).Take(18));
     }
 
     [Fact]

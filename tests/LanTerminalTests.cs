@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -29,7 +30,7 @@ public class LanTerminalTests
     public static string Relayed(JObject message)
     {
         Assert.Equal("CAT", (string)message["devicetype"]);
-        return ((string)message["response"]["data"]).TrimEnd('\0');
+        return (string)message["response"]["data"];
     }
 
     [Fact]
@@ -104,6 +105,13 @@ public class LanTerminalTests
                 }
                 Assert.Empty(terminal.ReadToEnd());
             }
+
+            // The terminal closes its side without 0x10: the program ends its loop and disconnects.
+            page.Send(Page.Request("cardApproval", "smartro", Frame("cardApproval")));
+            terminal.Accept().Read(Expected("cardApproval", false).Length);
+            terminal.Client.Close();
+            object client = typeof(CatTcpConnectionMessageHandler).GetField("client", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.True(AppFixture.Until(() => typeof(LocalTcpClient).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client) == null));
         }
     }
 
@@ -120,6 +128,13 @@ public class LanTerminalTests
                 Assert.Equal(Expected(type, type == "testprint" || type == "print"), terminal.Accept().ReadToEnd());
             }
         }
+
+        AppFixture.Settings("KICC", "LAN", "127.0.0.3");
+        using (Page page = new Page())
+        {
+            page.Send(Page.Request("cardApproval", "kicc", Frame("cardApproval")));
+            Assert.Contains("데이터 전송에 실패", app.Dismiss());
+        }
     }
 
     [Fact]
@@ -129,13 +144,16 @@ public class LanTerminalTests
         IPAddress host = Dns.GetHostAddresses(Dns.GetHostName()).First(a => a.AddressFamily == AddressFamily.InterNetwork);
         using (Page page = new Page())
         {
-            foreach (string answer in new[] { "승인 0001", "승인 0002" })
+            foreach (string answer in new[] { "승인 0001 정상", "승인 0002" })
             {
                 using (TcpClient terminal = new TcpClient())
                 {
                     terminal.Connect(host, 13189);
                     byte[] frame = new byte[] { 0x02, 0x00, 0x10, 0x04, 0xFD }.Concat(Encoding.GetEncoding(949).GetBytes(answer)).ToArray();
-                    terminal.GetStream().Write(frame, 0, frame.Length);
+                    // In two parts, as the network may hand it over.
+                    terminal.GetStream().Write(frame, 0, 7);
+                    Thread.Sleep(200);
+                    terminal.GetStream().Write(frame, 7, frame.Length - 7);
                 }
                 JObject message = page.NextJson();
                 Assert.Equal("TS-132N", (string)message["devicename"]);

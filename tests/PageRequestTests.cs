@@ -89,7 +89,10 @@ public class PageRequestTests
         {
             page.Send("{\"requesttype\":\"request\",\"van\":\"kicc\",\"data\":\"REQ=D1&AMOUNT=1004\"}");
             string refused = page.Next(15000);
-            Assert.StartsWith("kiccError({\"error\":\"true\",\"reason\":\"Connection Refused\"", refused);
+            Assert.StartsWith("kiccError(", refused);
+            Assert.EndsWith(")", refused);
+            JObject error = JObject.Parse(refused.Substring(10, refused.Length - 11));
+            Assert.Equal(("true", "Connection Refused"), ((string)error["error"], (string)error["reason"]));
 
             HttpListener agent = new HttpListener();
             agent.Prefixes.Add("http://localhost:80/");
@@ -137,6 +140,15 @@ public class PageRequestTests
             {
                 Assert.Equal(WebSocketSharp.WebSocketState.Open, second.Socket.ReadyState);
             }
+        }
+
+        using (Page page = new Page())
+        {
+            // No requesttype at all: the error is shown, and the program goes on serving the page.
+            page.Send("{\"van\":\"kis\"}");
+            Assert.Contains("MessageHandler", app.Dismiss());
+            page.Send("{\"requesttype\":\"cat_info\"}");
+            Assert.Equal("cat_info", (string)page.NextJson()["requesttype"]);
         }
     }
 

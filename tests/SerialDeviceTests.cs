@@ -37,13 +37,19 @@ public class SerialDeviceTests
             Assert.Same(printer, Hardware.GetHardware(device.Port));
             Assert.True(SerialDevice.PortOf(printer).IsOpen);
 
-            device.Write(Encoding.ASCII.GetBytes("OK\r\n"));
-            SerialDevice.Deliver(printer, 4);
+            Hardware other = Hardware.Deserialize(new[] { "EPSON Printer", device.Port, "9600" });
+            Assert.True(other.OpenPort());
+            other.sendData(Encoding.ASCII.GetBytes("C\n"));
+            Assert.Equal(Encoding.ASCII.GetBytes("C\n"), device.Read(2));
+
+            byte[] sent = euckr.GetBytes("확인 OK\r\n");
+            device.Write(sent);
+            SerialDevice.Deliver(printer, sent.Length);
             JObject answer = page.NextJson();
             Assert.Equal("ReceiveFromSerial", (string)answer["reqeuesttype"]);
             Assert.Equal(device.Port, (string)answer["com"]);
-            Assert.Equal("OK\r\n", Encoding.ASCII.GetString(Convert.FromBase64String((string)answer["data"])));
-            printer.ClosePort();
+            Assert.Equal(sent, Convert.FromBase64String((string)answer["data"]));
+            Assert.True(printer.ClosePort(), "closing an open port reports success");
             db.RemoveHardware(device.Port);
         }
     }
@@ -128,6 +134,11 @@ public class SerialDeviceTests
                 Assert.Equal(expected, terminal.Read(expected.Length));
                 Assert.False(PortManager.catSerial.isOpen);
             }
+            // No CAT port saved: there is nothing to open, and the click fails no more.
+            AppFixture.Settings("KICC", "Serial", "", "", 9600);
+            PortManager.catSerial = null;
+            app.Click("btn_cattest");
+            Assert.False(PortManager.catSerial.isOpen);
         }
     }
 

@@ -22,11 +22,7 @@ public class SettingsWindowTests
     private string ClickAndDismiss(Button button)
     {
         app.Form.BeginInvoke(new Action(button.PerformClick));
-        Form box = null;
-        Assert.True(AppFixture.Until(() => (box = app.OnUi(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox")))) != null));
-        string text = app.OnUi(() => { string t = string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text)) + box.Text; box.Close(); return t; });
-        Thread.Sleep(200);
-        return text;
+        return app.Dismiss();
     }
 
     private static void Save(string van, string catInterface, string ip, string com, int baud, string device)
@@ -81,9 +77,12 @@ public class SettingsWindowTests
             Settings.Default.Save();
 
             CatSettings window = app.Open<CatSettings>("btn_catsetting");
+            app.OnUi(() => { Control<RadioButton>(window, "cat_serial").PerformClick(); return 0; });
+            Assert.Contains("포트와 속도를 선택", ClickAndDismiss(Control<Button>(window, "savebtn")));
+            Assert.Equal(("KICC", "LAN", "127.0.0.9"), (Settings.Default.VAN, Settings.Default.catInterface, Settings.Default.CAT_IP));
+
             app.OnUi(() =>
             {
-                Control<RadioButton>(window, "cat_serial").PerformClick();
                 Control<ComboBox>(window, "serialportlist").SelectedItem = cid.Port + "(CID)";
                 Control<ComboBox>(window, "baudspeed").SelectedItem = "38400";
                 return 0;
@@ -116,6 +115,8 @@ public class SettingsWindowTests
             Save("KIS", "Serial", "", cat.Port, 9600, "KIS-7430");
             Settings.Default.CID_COM = "";
             CidSettingcs window = app.Open<CidSettingcs>("btn_cidsetting");
+            Assert.Contains("포트를 선택", ClickAndDismiss(Control<Button>(window, "savebtn")));
+            Assert.Contains("포트를 선택", ClickAndDismiss(Control<Button>(window, "connectbtn")));
             app.OnUi(() => Control<ComboBox>(window, "CID_comlist").SelectedItem = cat.Port + "(CAT)");
             ClickAndDismiss(Control<Button>(window, "savebtn"));
             Assert.Equal("", Settings.Default.CID_COM);
@@ -150,9 +151,11 @@ public class SettingsWindowTests
             {
                 grid.Rows.Add("Sewoo Printer", "/dev/ttyUSB9", "115200");
                 grid.Rows.Add("EPSON Printer", "", "9600");
+                grid.Rows.Add("EPSON Printer", "/dev/ttyUSB8", "fast");
                 Control<Button>(window, "btn_save").PerformClick();
                 return 0;
             });
+            Assert.False(app.OnUi(() => window.Visible), "the save went through to the end");
             Assert.Equal(new[] { printer.Port + "=EPSON Printer@9600", "/dev/ttyUSB9=Sewoo Printer@115200" },
                 db.SelectHardware().Tables[0].Rows.Cast<DataRow>().Select(r => r["hd_comport"] + "=" + r["hd_name"] + "@" + r["hd_baud"]));
 
