@@ -2,7 +2,6 @@ using Fleck;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO.Ports;
-using System.Text;
 
 namespace SystemTrayApp
 {

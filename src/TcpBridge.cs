@@ -67,22 +67,6 @@ namespace SystemTrayApp
             }
         }
 
-        private String getIP4Address()
-        {
-            String IP4Address = String.Empty;
-
-            foreach (IPAddress IPA in Dns.GetHostAddresses(Dns.GetHostName()))
-            {
-                if (IPA.AddressFamily == AddressFamily.InterNetwork)
-                {
-                    IP4Address = IPA.ToString();
-                    break;
-                }
-            }
-
-            return IP4Address;
-        }
-
     }
 
 }

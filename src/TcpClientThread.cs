@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Windows.Forms;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;

@@ -25,6 +25,7 @@ namespace SystemTrayApp
         private const byte ACK = 0x06;
         private const byte NAK = 0x15;
         private const byte STX = 0x02;
+        private const string SendFailed = "데이터 전송에 실패 했습니다.\n 단말기 전원 또는 연결선(LAN) 을 확인해 주세요.";
         /// <summary>
         /// The last frame sent on the SMARTRO path, kept so sendNAK can send it again unchanged.
         /// </summary>
@@ -76,7 +77,7 @@ namespace SystemTrayApp
                 IAsyncResult result = client.BeginConnect(System.Net.IPAddress.Parse(ip), port, null, null);
                 if (!result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(2)))
                 {
-                    throw new Exception("데이터 전송에 실패 했습니다.\n 단말기 전원 또는 연결선(LAN) 을 확인해 주세요.");
+                    throw new Exception(SendFailed);
                 }
                 // EndConnect is still needed after the wait succeeds, because it raises any
                 // connection error that BeginConnect recorded.
@@ -145,7 +146,7 @@ namespace SystemTrayApp
             // finishes or fails, and a failed write shows the same message.
             if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(1)))
             {
-                MessageBox.Show("데이터 전송에 실패 했습니다.\n 단말기 전원 또는 연결선(LAN) 을 확인해 주세요.");
+                MessageBox.Show(SendFailed);
             }
             try
             {
@@ -154,7 +155,7 @@ namespace SystemTrayApp
             }
             catch (Exception)
             {
-                MessageBox.Show("데이터 전송에 실패 했습니다.\n 단말기 전원 또는 연결선(LAN) 을 확인해 주세요.");
+                MessageBox.Show(SendFailed);
             }
 
             Console.WriteLine(ar.IsCompleted.ToString());
@@ -647,7 +648,7 @@ namespace SystemTrayApp
             }
             catch (Exception)
             {
-                MessageBox.Show("데이터 전송에 실패 했습니다.\n 단말기 전원 또는 연결선(LAN) 을 확인해 주세요.");
+                MessageBox.Show(SendFailed);
             }
         }
 
@@ -720,7 +721,7 @@ namespace SystemTrayApp
                 }
                 catch (Exception)
                 {
-                    MessageBox.Show("데이터 전송에 실패 했습니다.\n 단말기 전원 또는 연결선(LAN) 을 확인해 주세요.");
+                    MessageBox.Show(SendFailed);
                 }
             }
             else if (Properties.Settings.Default.VAN == VAN.KIS.ToString())
